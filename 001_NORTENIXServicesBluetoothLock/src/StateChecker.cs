@@ -1,0 +1,32 @@
+using System;
+using System.Threading.Tasks;
+using Plugin.BLE.Abstractions.Contracts;
+
+namespace NORTENIX.Services.BluetoothLock
+{
+    public static class StateChecker
+    {
+        public static Task<BluetoothState> GetBluetoothState(this IBluetoothLE ble)
+        {
+            if (ble.State != BluetoothState.Unknown)
+                return Task.FromResult(ble.State);
+
+            var tcs = new TaskCompletionSource<BluetoothState>();
+
+            // Declared null first so the lambda can refer to itself and unsubscribe from inside
+            // its own body.
+            EventHandler<Plugin.BLE.Abstractions.EventArgs.BluetoothStateChangedArgs> handler = null;
+            handler = (o, e) =>
+            {
+                // Unsubscribing first makes the handler run at most once, so SetResult is not
+                // called again on a completed task.
+                ble.StateChanged -= handler;
+                tcs.SetResult(e.NewState);
+            };
+
+            ble.StateChanged += handler;
+
+            return tcs.Task;
+        }
+    }
+}

@@ -1,0 +1,31 @@
+using NORTENIX.MultilingualResources;
+using NORTENIX.View.Account;
+using NORTENIX.View.Contact;
+using NORTENIX.View.FindBike;
+using NORTENIX.View.Info;
+using NORTENIX.View.Login;
+using NORTENIX.View.Map;
+using NORTENIX.View.MyBikes;
+using NORTENIX.View.RootShell;
+using NORTENIX.View.Settings;
+using NORTENIX.ViewModel.RootShell;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace NORTENIX.View.RootShell
+{
+    [XamlFilePath("View/RootShell/AppShell.xaml")]
+    public partial class AppShell : Shell
+    {
+
+
+        public AppShell()
+        {
+            InitializeComponent();
+
+            // The flyout entries' IsVisible flags and the info page title bind to this view model;
+            // without it those bindings have no source.
+            this.BindingContext = new AppShellViewModel();
+        }
+    }
+}
