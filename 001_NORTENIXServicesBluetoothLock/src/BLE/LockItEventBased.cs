@@ -104,7 +104,7 @@ namespace NORTENIX.Services.BluetoothLock.BLE
 				Log.ForContext<LockItEventBased>().Information("Can not open lock. Device is not reachable (get state).");
 				return null;
 			}
-			else if (LockInfoHelper.GetLockingState(lockingState.Value) == LockingState.Unlocked)
+			else if (LockInfoHelper.GetLockingState(lockingState.Value) == LockingState.Open)
 			{
 				Log.ForContext<LockItEventBased>().Information($"No need to open lock. Lock is already open.");
 				// An already open lock gives null, the same result as an unreachable one, so
@@ -226,7 +226,7 @@ namespace NORTENIX.Services.BluetoothLock.BLE
 				Log.ForContext<LockItEventBased>().Error("Can not close lock. Device is not reachable (get state).");
 				return null;
 			}
-			else if (LockInfoHelper.GetLockingState(lockingState.Value) == LockingState.Locked)
+			else if (LockInfoHelper.GetLockingState(lockingState.Value) == LockingState.Closed)
 			{
 				Log.ForContext<LockItEventBased>().Error("No need to close lock. Lock is already closed.");
 				// Unlike OpenAsync, a lock that is already closed returns its current state, not

@@ -106,10 +106,10 @@ namespace NORTENIX.ViewModel.Bikes.Bike.BluetoothLock.RequestHandler
             // age of 3 seconds.
             DateTime timeStamp = DateTime.Now;
             DeviceState? deviceState = null;
-            // A location is only queried when the lock reports Available. In any other state the
+            // A location is only queried when the lock is connected. In any other state the
             // return is sent without a location and the lock state is set to unknown.
             deviceState = LockService[SelectedBike.LockInfo.Id].GetDeviceState();
-            if (deviceState == DeviceState.Available)
+            if (deviceState == DeviceState.Connected)
             {
                 BikesViewModel.ActionText = AppResources.ActivityTextQueryLocationStart;
                 try
@@ -153,7 +153,7 @@ namespace NORTENIX.ViewModel.Bikes.Bike.BluetoothLock.RequestHandler
 
             Location currentLocation = null;
             LocationDto currentLocationDto = null;
-            if (deviceState == DeviceState.Available)
+            if (deviceState == DeviceState.Connected)
             {
                 BikesViewModel.ActionText = AppResources.ActivityTextQueryLocation;
                 try
@@ -180,7 +180,7 @@ namespace NORTENIX.ViewModel.Bikes.Bike.BluetoothLock.RequestHandler
             }
             else
             {
-                SelectedBike.LockInfo.State = LockingState.Unkown;
+                SelectedBike.LockInfo.State = LockingState.Unknown;
             }
 
             BikesViewModel.ActionText = $"Returning bike...";
@@ -353,7 +353,7 @@ namespace NORTENIX.ViewModel.Bikes.Bike.BluetoothLock.RequestHandler
                 LockitLockingState? lockitState = await LockService[SelectedBike.LockInfo.Id].OpenAsync();
                 // If the lock gives no state after opening, the bike state becomes unknown rather
                 // than staying closed.
-                SelectedBike.LockInfo.State = lockitState.HasValue ? LockInfoHelper.GetLockingState(lockitState.Value) : LockingState.Unkown;
+                SelectedBike.LockInfo.State = lockitState.HasValue ? LockInfoHelper.GetLockingState(lockitState.Value) : LockingState.Unknown;
             }
             catch (Exception exception)
             {
@@ -386,7 +386,7 @@ namespace NORTENIX.ViewModel.Bikes.Bike.BluetoothLock.RequestHandler
 
                 // Exceptions that carry a lock state pass it on to the bike; all others leave the
                 // state unknown, since after a failed open it is not known whether the lock moved.
-                SelectedBike.LockInfo.State = (exception as StateAwareException)?.State ?? LockingState.Unkown;
+                SelectedBike.LockInfo.State = (exception as StateAwareException)?.State ?? LockingState.Unknown;
                 BikesViewModel.ActionText = AppResources.ActivityTextStartingUpdater;
                 await ViewUpdateManager.Invoke().StartUpdateAyncPeridically();
                 BikesViewModel.ActionText = string.Empty;
