@@ -71,8 +71,8 @@ namespace NORTENIX
                 try
                 {
                     settings = new(
-                        null,
-                        null,
+                        JsonSettingsDictionary.GetGroupFilterSettings(settingsDictionary),
+                        JsonSettingsDictionary.GetGroupFilterMapPage(settingsDictionary),
                         JsonSettingsDictionary.GetCopriHostUri(settingsDictionary),
                         JsonSettingsDictionary.GetPollingParameters(settingsDictionary),
                         JsonSettingsDictionary.GetMinimumLoggingLevel(settingsDictionary),

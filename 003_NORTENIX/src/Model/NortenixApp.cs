@@ -9,7 +9,6 @@ using Serilog;
 using Serilog.Core;
 using Serilog.Events;
 using NORTENIX.Model.Connector;
-using NORTENIX.Model.Connector.SearchFilter;
 using NORTENIX.Model.Device;
 using NORTENIX.Model.Logging;
 using NORTENIX.Model.Services.CopriApi.ServerUris;
@@ -106,7 +105,7 @@ namespace NORTENIX.Model
                                                                                 .SetGroupFilterMapPage(new Dictionary<string, string>(), GroupFilterMapPage), NextActiveUri.AbsoluteUri), Polling),
                                                                 FilterGroupSetting), AppVersion),
                                                         MinimumLogEventLevel), IsReportLevelVerbose),
-                                                ExpiresAfter), AppVersion), LocksServices.Active.GetType().FullName),
+                                                ExpiresAfter), WhatsNew.WasShownVersion), LocksServices.Active.GetType().FullName),
                                     GeolocationServices.Active.GetType().FullName), CenterMapToCurrentLocation), LogToExternalFolder),
                     LocksServices.Active.TimeOut.MultiConnect), IsSiteCachingOn), Themes.Active.GetType().FullName));
         }

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.Serialization;
 using System.ComponentModel;
-using NORTENIX.Model.Bikes.Bike.PC;
 using NORTENIX.Model.Bikes.Bike.BC;
 
 namespace NORTENIX.Model.State {
@@ -41,7 +40,7 @@ namespace NORTENIX.Model.State {
             m_oDateTimeNowProvider = p_oDateTimeNowProvider ?? (() => DateTime.Now);
 
             // A null initial state yields a free bike.
-            m_oStateInfo = Create(p_oState, p_oDateTimeNowProvider);
+            m_oStateInfo = Create(p_oState, m_oDateTimeNowProvider);
         }
 
         /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using NORTENIX.Model.User;
+using Account = NORTENIX.Model.User.Account;
 using Xamarin.Forms;
 
 namespace NORTENIX.View.Settings

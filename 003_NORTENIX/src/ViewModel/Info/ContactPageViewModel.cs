@@ -12,7 +12,6 @@ using NORTENIX.Model.Operator;
 using NORTENIX.Model.Station;
 using NORTENIX.Model.User;
 using NORTENIX.View;
-using FenroTor.Model.Operator;
 using NORTENIX.MultilingualResources;
 using Xamarin.Essentials;
 

@@ -1,0 +1,8 @@
+namespace NORTENIX.Model.Bike
+{
+    public enum TypeOfBike
+    {
+        Cargo,
+        City,
+    }
+}

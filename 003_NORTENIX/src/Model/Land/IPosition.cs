@@ -1,0 +1,9 @@
+namespace NORTENIX.Model.Land
+{
+    public interface IPosition
+    {
+        double Latitude { get; }
+        double Longitude { get; }
+        bool IsValid { get; }
+    }
+}

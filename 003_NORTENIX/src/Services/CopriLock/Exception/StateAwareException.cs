@@ -1,0 +1,14 @@
+using NORTENIX.Model.Bikes.Bike.CopriLock;
+
+namespace NORTENIX.Services.CopriLock.Exception
+{
+    /// <summary>
+    /// A failed lock command that knows the state the lock is in afterwards.
+    /// </summary>
+    public abstract class StateAwareException : System.Exception
+    {
+        protected StateAwareException(LockingState state, string message) : base(message) => State = state;
+
+        public LockingState State { get; }
+    }
+}

@@ -1,0 +1,115 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using NORTENIX.Model;
+using NORTENIX.Model.Connector;
+using NORTENIX.Model.Logging;
+using NORTENIX.Model.Settings;
+using NORTENIX.Model.User.Account;
+using NORTENIX.Services;
+using NORTENIX.Services.BluetoothLock;
+using NORTENIX.Services.Geolocation;
+using NORTENIX.Settings;
+using NORTENIX.Tests.BluetoothLock;
+using NORTENIX.Tests.Connector;
+using NORTENIX.Themes;
+using Serilog;
+using Serilog.Events;
+using Xunit;
+
+namespace NORTENIX.Tests.Model
+{
+    public class NortenixAppTests
+    {
+        /// <summary>
+        /// The model as App builds it from the settings file in the phone's personal folder.
+        /// </summary>
+        private static NortenixApp Start(Phone phone, Version version = null)
+        {
+            var saved = JsonSettingsDictionary.Deserialize(phone.Folder);
+            var settings = new NORTENIX.Model.Settings.Settings(
+                JsonSettingsDictionary.GetGroupFilterSettings(saved),
+                JsonSettingsDictionary.GetGroupFilterMapPage(saved),
+                JsonSettingsDictionary.GetCopriHostUri(saved),
+                JsonSettingsDictionary.GetPollingParameters(saved),
+                JsonSettingsDictionary.GetMinimumLoggingLevel(saved),
+                JsonSettingsDictionary.GetIsReportLevelVerbose(saved),
+                JsonSettingsDictionary.GetExpiresAfter(saved),
+                JsonSettingsDictionary.GetActiveLockService(saved),
+                JsonSettingsDictionary.GetConnectTimeout(saved),
+                JsonSettingsDictionary.GetActiveGeolocationService(saved),
+                JsonSettingsDictionary.GetCenterMapToCurrentLocation(saved),
+                null,
+                JsonSettingsDictionary.GetLogToExternalFolder(saved),
+                JsonSettingsDictionary.GetIsSiteCachingOn(saved),
+                JsonSettingsDictionary.GetActiveTheme(saved) ?? typeof(GalleNix).FullName);
+            return new NortenixApp(
+                settings,
+                new Store(phone.Folder),
+                () => true,
+                (isConnected, uri, cookie, mail, expiresAfter) => ConnectorFactory.Create(isConnected, uri, Backend.Context, cookie, mail, expiresAfter),
+                "MERCHANT_ID_PLACEHOLDER",
+                SimulatedLocks.NewBluetooth(),
+                new NORTENIX.Services.Permissions.Essentials.Permissions(),
+                new ServicesContainerMutable<IGeolocation>(new IGeolocation[] { new SimulatedGeolocationService(phone), new LastKnownGeolocationService(phone) }, null),
+                null,
+                phone,
+                phone,
+                null,
+                currentVersion: version ?? new Version(3, 0, 301),
+                lastVersion: JsonSettingsDictionary.GetAppVersion(saved),
+                whatsNewShownInVersion: JsonSettingsDictionary.GetWhatsNew(saved) ?? JsonSettingsDictionary.GetAppVersion(saved));
+        }
+
+        [Fact]
+        public void AnEmptyFolderGivesTheDefaultsAndASaveIsReadBack()
+        {
+            var phone = new Phone();
+            var first = Start(phone);
+
+            Assert.Equal(new Uri("https://localhost/APIjsonserver"), first.Uris.ActiveUri);
+            Assert.Equal(LocksServicesContainerMutable.DefaultLocksservice, first.LocksServices.Active.GetType().FullName);
+            Assert.False(first.ActiveUser.IsLoggedIn);
+            Assert.True(first.WhatsNew.IsShowRequired);
+
+            first.Polling = new PollingParameters(TimeSpan.FromSeconds(30), false);
+            first.ExpiresAfter = TimeSpan.FromSeconds(7);
+            first.MinimumLogEventLevel = LogEventLevel.Debug;
+            first.FilterGroupSetting = new NORTENIX.ViewModel.Settings.GroupFilterSettings(new Dictionary<string, FilterState> { { "300101", FilterState.Off }, { "300103", FilterState.On } });
+            first.GroupFilterMapPage = new NORTENIX.ViewModel.Map.GroupFilterMapPage(new Dictionary<string, FilterState> { { "300101", FilterState.On }, { "300103", FilterState.On } });
+            first.SetWhatsNewWasShown();
+            first.Save();
+            first.ActiveUser.Login(new Account("anna@rider.example", "cookie", new[] { "300103" }));
+
+            var second = Start(phone);
+
+            Assert.Equal(first.Polling, second.Polling);
+            Assert.Equal(TimeSpan.FromSeconds(7), second.ExpiresAfter);
+            Assert.Equal(LogEventLevel.Debug, second.MinimumLogEventLevel);
+            Assert.Equal(FilterState.Off, second.FilterGroupSetting.First(x => x.Key == "300101").Value);
+            Assert.False(second.WhatsNew.IsShowRequired);
+            Assert.Equal("anna@rider.example", second.ActiveUser.Mail);
+            Assert.Equal(new[] { "300103" }, second.FilterGroupSetting.DoFilter(second.ActiveUser.DoFilter(second.GroupFilterMapPage.DoFilter(null))));
+        }
+
+        [Fact]
+        public void LogFilesAreKeptPerSessionAndListed()
+        {
+            var phone = new Phone();
+            var app = Start(phone);
+            for (int session = 0; session < 12; session++)
+            {
+                app.UpdateLoggingLevel(session % 2 == 0 ? LogEventLevel.Information : LogEventLevel.Warning);
+                Log.Warning("Session {Session}", session);
+            }
+
+            var files = LoggerConfigurationHelper.GetLogFiles(Log.Logger).ToList();
+            Log.CloseAndFlush();
+
+            Assert.Equal(10, files.Count);
+            Assert.All(files, file => Assert.StartsWith(phone.Folder, file));
+            Assert.Contains("Session 11", File.ReadAllText(files.Last()));
+        }
+    }
+}
