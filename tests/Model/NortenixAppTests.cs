@@ -17,51 +17,12 @@ using NORTENIX.Themes;
 using Serilog;
 using Serilog.Events;
 using Xunit;
+using static NORTENIX.Tests.Model.AppStart;
 
 namespace NORTENIX.Tests.Model
 {
     public class NortenixAppTests
     {
-        /// <summary>
-        /// The model as App builds it from the settings file in the phone's personal folder.
-        /// </summary>
-        private static NortenixApp Start(Phone phone, Version version = null)
-        {
-            var saved = JsonSettingsDictionary.Deserialize(phone.Folder);
-            var settings = new NORTENIX.Model.Settings.Settings(
-                JsonSettingsDictionary.GetGroupFilterSettings(saved),
-                JsonSettingsDictionary.GetGroupFilterMapPage(saved),
-                JsonSettingsDictionary.GetCopriHostUri(saved),
-                JsonSettingsDictionary.GetPollingParameters(saved),
-                JsonSettingsDictionary.GetMinimumLoggingLevel(saved),
-                JsonSettingsDictionary.GetIsReportLevelVerbose(saved),
-                JsonSettingsDictionary.GetExpiresAfter(saved),
-                JsonSettingsDictionary.GetActiveLockService(saved),
-                JsonSettingsDictionary.GetConnectTimeout(saved),
-                JsonSettingsDictionary.GetActiveGeolocationService(saved),
-                JsonSettingsDictionary.GetCenterMapToCurrentLocation(saved),
-                null,
-                JsonSettingsDictionary.GetLogToExternalFolder(saved),
-                JsonSettingsDictionary.GetIsSiteCachingOn(saved),
-                JsonSettingsDictionary.GetActiveTheme(saved) ?? typeof(GalleNix).FullName);
-            return new NortenixApp(
-                settings,
-                new Store(phone.Folder),
-                () => true,
-                (isConnected, uri, cookie, mail, expiresAfter) => ConnectorFactory.Create(isConnected, uri, Backend.Context, cookie, mail, expiresAfter),
-                "MERCHANT_ID_PLACEHOLDER",
-                SimulatedLocks.NewBluetooth(),
-                new NORTENIX.Services.Permissions.Essentials.Permissions(),
-                new ServicesContainerMutable<IGeolocation>(new IGeolocation[] { new SimulatedGeolocationService(phone), new LastKnownGeolocationService(phone) }, null),
-                null,
-                phone,
-                phone,
-                null,
-                currentVersion: version ?? new Version(3, 0, 301),
-                lastVersion: JsonSettingsDictionary.GetAppVersion(saved),
-                whatsNewShownInVersion: JsonSettingsDictionary.GetWhatsNew(saved) ?? JsonSettingsDictionary.GetAppVersion(saved));
-        }
-
         [Fact]
         public void AnEmptyFolderGivesTheDefaultsAndASaveIsReadBack()
         {

@@ -3,6 +3,7 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using MonkeyCache.FileStore;
 using Serilog;
+using NORTENIX.Model.Device;
 using NORTENIX.Model.Station;
 using NORTENIX.Repository.Exception;
 using Xamarin.Forms;
@@ -56,7 +57,7 @@ namespace NORTENIX.ViewModel
                 return;
             }
             e.Cancel = true;
-            Device.OpenUri(new Uri(e.Url));
+            DependencyService.Get<IExternalBrowserService>()?.OpenUrl(e.Url);
         }
 
         public static string GetStationName(IStation station) => string.IsNullOrEmpty(station?.StationName) ? station?.Id ?? string.Empty : station.StationName;

@@ -16,7 +16,6 @@ using NORTENIX.Model.User;
 using NORTENIX.MultilingualResources;
 using NORTENIX.Repository.Exception;
 using NORTENIX.Repository.Request;
-using NORTENIX.ResourceAccess.Bike.BluetoothLock;
 using NORTENIX.Services.BluetoothLock;
 using NORTENIX.Services.BluetoothLock.Exception;
 using NORTENIX.Services.BluetoothLock.Tdo;

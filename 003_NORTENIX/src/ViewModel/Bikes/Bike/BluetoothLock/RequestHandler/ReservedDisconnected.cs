@@ -11,7 +11,6 @@ using NORTENIX.Services.BluetoothLock;
 using NORTENIX.Services.BluetoothLock.Tdo;
 using NORTENIX.View;
 using Serilog;
-using NORTENIX.ViewModel.Helper;
 using NORTENIX.Model.Device;
 using NORTENIX.Services.BluetoothLock.Exception;
 using NORTENIX.Model.Bike.BluetoothLock;
@@ -23,7 +22,7 @@ namespace NORTENIX.ViewModel.Bikes.Bike.BluetoothLock.RequestHandler
     /// cancels the reservation. Option 2 searches for the lock, then rents the bike and opens the
     /// lock.
     /// </summary>
-    public class ReservedDisconnected : Base
+    public class ReservedDisconnected : Base, IRequestHandler
     {
         /// <summary>
         /// The base receives the cancel caption as the first button text, with visibility true. The
