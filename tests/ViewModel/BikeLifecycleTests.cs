@@ -19,6 +19,7 @@ using NORTENIX.View;
 using NORTENIX.ViewModel.Bikes;
 using NORTENIX.ViewModel.Bikes.Bike;
 using NORTENIX.ViewModel.BikesAtStation;
+using NORTENIX.ViewModel.MiniSurvey;
 using NORTENIX.ViewModel.MyBikes;
 using Xunit;
 
@@ -101,6 +102,13 @@ namespace NORTENIX.Tests.ViewModel
             Assert.Contains(view.Pages, x => x.ToString().StartsWith("Feedback Einsparung"));
             Assert.Contains(ViewTypes.MiniSurvey, view.Pages.OfType<ViewTypes>());
             Assert.Empty(await Mine(user));
+
+            var survey = new MiniSurveyViewModel((await Backend.Connect(user.SessionCookie).Query.GetMiniSurveyAsync()).Response, isConnected => Backend.Connect(user.SessionCookie, isConnected), () => true, view);
+            survey.Questions[0].Answer = survey.Questions[0].PossibleAnswers.First();
+            survey.OnOk.Execute(null);
+            await Eventually.True(() => view.Pages.Contains("PopModal"));
+            Assert.Empty((await Backend.Connect(user.SessionCookie).Query.GetMiniSurveyAsync()).Response.Questions);
+            Assert.DoesNotContain(view.Alerts, x => x.Contains("nicht gesendet"));
         }
     
         [Fact]

@@ -43,7 +43,11 @@ namespace NORTENIX.Tests.ViewModel
             return Task.CompletedTask;
         }
 
-        public Task PopModalAsync() => Task.CompletedTask;
+        public Task PopModalAsync()
+        {
+            Pages.Add("PopModal");
+            return Task.CompletedTask;
+        }
 
         public Task PushAsync(ViewTypes typeOfPage) => PushModalAsync(typeOfPage);
 

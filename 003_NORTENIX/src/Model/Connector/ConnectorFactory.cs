@@ -18,7 +18,7 @@ namespace NORTENIX.Model.Connector
 
             var copri = new CopriCallsHttps(activeUri, appContextInfo, sessionCookie);
             return new Connector(
-                new CopriCommand(copri, appContextInfo, () => Barrel.Current.Empty(CopriQuery.GetCacheKeys(activeUri, sessionCookie))),
+                new CopriCommand(copri, appContextInfo, () => Barrel.Current.Empty(CopriQuery.GetCacheKeys(activeUri, sessionCookie)), CopriQuery.GetCacheKey(activeUri, sessionCookie, CopriQuery.MiniSurveyRequest)),
                 new CopriQuery(copri, activeUri, sessionCookie, expiresAfter),
                 true);
         }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using MonkeyCache.FileStore;
 using NORTENIX.Model.State;
 using NORTENIX.Model.User.Account;
 using NORTENIX.Repository;
@@ -19,12 +20,15 @@ namespace NORTENIX.Model.Connector
         private readonly CopriCallsHttps m_oCopri;
         private readonly AppContextInfo m_oAppContextInfo;
         private readonly Action m_oClearCache;
+        private readonly string m_oMiniSurveyKey;
 
-        public CopriCommand(CopriCallsHttps copri, AppContextInfo appContextInfo, Action clearCache)
+        /// <param name="miniSurveyKey">Where the cache keeps the survey of the last return until it is answered.</param>
+        public CopriCommand(CopriCallsHttps copri, AppContextInfo appContextInfo, Action clearCache, string miniSurveyKey)
         {
             m_oCopri = copri;
             m_oAppContextInfo = appContextInfo;
             m_oClearCache = clearCache ?? (() => { });
+            m_oMiniSurveyKey = miniSurveyKey;
         }
 
         public string SessionCookie => m_oCopri.SessionCookie;
@@ -93,7 +97,12 @@ namespace NORTENIX.Model.Connector
                 ["age"] = location.Age.TotalSeconds,
             };
             var response = await DoBikeRequestAsync("return", bike, parameters);
-            return new BookingFinishedModel { Co2Saving = response.Co2Saving, MiniSurvey = response.MiniSurvey.GetMiniSurvey() };
+            var finished = new BookingFinishedModel { Co2Saving = response.Co2Saving, MiniSurvey = response.MiniSurvey.GetMiniSurvey() };
+            if (finished.MiniSurvey.Questions.Count > 0)
+            {
+                Barrel.Current.Add(m_oMiniSurveyKey, finished.MiniSurvey, TimeSpan.FromDays(1));
+            }
+            return finished;
         }
 
         public async Task DoSubmitFeedback(UserFeedbackDto userFeedback, Uri operatorUri)
@@ -115,6 +124,7 @@ namespace NORTENIX.Model.Connector
                 ["survey"] = surveyId,
                 ["answers"] = answers.ToDictionary(x => x.Key, x => x.Value),
             });
+            Barrel.Current.Empty(m_oMiniSurveyKey);
         }
 
         public async Task OpenLockAsync(Bikes.Bike.CopriLock.IBikeInfoMutable bike)

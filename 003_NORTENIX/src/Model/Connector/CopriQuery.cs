@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using MonkeyCache.FileStore;
 using Serilog;
 using NORTENIX.Model.Bike;
+using NORTENIX.Model.MiniSurvey;
 using NORTENIX.Model.Services.CopriApi;
 using NORTENIX.Repository;
 using NORTENIX.Repository.Exception;
@@ -35,10 +36,15 @@ namespace NORTENIX.Model.Connector
         private static string GetCacheKey(Uri server, string sessionCookie) => $"{server}|{sessionCookie}";
 
         /// <summary>
-        /// The keys of the cached answers of one backend and session.
+        /// The key of the cached answer of a request to one backend in one session.
+        /// </summary>
+        public static string GetCacheKey(Uri server, string sessionCookie, string request) => $"{GetCacheKey(server, sessionCookie ?? string.Empty)}|{request}";
+
+        /// <summary>
+        /// The keys of the cached query answers of one backend and session.
         /// </summary>
         public static string[] GetCacheKeys(Uri server, string sessionCookie)
-            => new[] { "stations", "bikes_occupied" }.Select(x => $"{GetCacheKey(server, sessionCookie ?? string.Empty)}|{x}").ToArray();
+            => new[] { "stations", "bikes_occupied" }.Select(x => GetCacheKey(server, sessionCookie, x)).ToArray();
 
         private async Task<(T Response, System.Exception Exception)> GetAsync<T>(string request) where T : ResponseBase, new()
         {
@@ -79,6 +85,17 @@ namespace NORTENIX.Model.Connector
                 new GeneralData(response.GetResourceUrls()),
                 exception);
         }
+
+        /// <summary>
+        /// The survey that the last return brought and that is not answered yet.
+        /// </summary>
+        public Task<Result<MiniSurveyModel>> GetMiniSurveyAsync()
+            => Task.FromResult(new Result<MiniSurveyModel>(Barrel.Current.Get<MiniSurveyModel>($"{m_oCacheKey}|{MiniSurveyRequest}") ?? new MiniSurveyModel()));
+
+        /// <summary>
+        /// Where a return keeps its survey.
+        /// </summary>
+        public const string MiniSurveyRequest = "mini_survey";
 
         public async Task<Result<BikeCollection>> GetBikesOccupiedAsync()
         {

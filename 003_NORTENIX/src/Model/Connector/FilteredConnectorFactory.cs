@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using NORTENIX.Model.Bike;
+using NORTENIX.Model.MiniSurvey;
 using NORTENIX.Model.Services.CopriApi;
 using NORTENIX.Model.Station;
 
@@ -59,6 +60,8 @@ namespace NORTENIX.Model.Connector
                 // The rider's own bikes are always shown.
                 return await m_oQuery.GetBikesOccupiedAsync();
             }
+
+            public Task<Result<MiniSurveyModel>> GetMiniSurveyAsync() => m_oQuery.GetMiniSurveyAsync();
         }
     }
 }

@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 using NORTENIX.Model.Bike;
+using NORTENIX.Model.MiniSurvey;
 using NORTENIX.Model.Services.CopriApi;
 
 namespace NORTENIX.Model.Connector
@@ -15,5 +16,11 @@ namespace NORTENIX.Model.Connector
         /// The bikes the rider has reserved or booked.
         /// </summary>
         Task<Result<BikeCollection>> GetBikesOccupiedAsync();
+
+        /// <summary>
+        /// The survey that the last return brought and that is not answered yet; one without
+        /// questions when there is none.
+        /// </summary>
+        Task<Result<MiniSurveyModel>> GetMiniSurveyAsync();
     }
 }
