@@ -167,7 +167,7 @@ namespace NORTENIX
                     null,
                     DependencyService.Get< NORTENIX.Model.Device.ISmartDevice>(),
                     folderService,
-                    new(),
+                    null,
                     null,
                     (d, obj) => context.Post(d, obj),
                     appInfoService.Version,

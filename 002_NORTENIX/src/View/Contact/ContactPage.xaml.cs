@@ -19,10 +19,10 @@ namespace NORTENIX.View.Contact
         {
             this.InitializeComponent();
             this.ViewModel = new global::NORTENIX.ViewModel.Info.ContactPageViewModel(
-                uriService: App.ModelRoot.Uris.ActiveUri,
+                activeUri: App.ModelRoot.Uris.ActiveUri,
                 appName: Xamarin.Essentials.AppInfo.Name,
-                createList: () => App.CreateAttachment(),
-                onOpenStore: () => global::Xamarin.Forms.DependencyService.Get<Model.Device.IExternalBrowserService>().OpenUrl(global::Xamarin.Forms.DependencyService.Get<Model.Device.IAppInfo>().StoreUrl),
+                createAttachment: () => App.CreateAttachment(),
+                openUrlInExternalBrowser: () => global::Xamarin.Forms.DependencyService.Get<Model.Device.IExternalBrowserService>().OpenUrl(global::Xamarin.Forms.DependencyService.Get<Model.Device.IAppInfo>().StoreUrl),
                 viewService: this);
             // The binding context is set on the inner stack layout rather than on the page, so the
             // page's own BindingContext stays unset and the title binding is static.

@@ -1,6 +1,5 @@
 using Serilog;
 using NORTENIX.Model;
-using NORTENIX.View.Popup;
 using NORTENIX.ViewModel.CopriWebView;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

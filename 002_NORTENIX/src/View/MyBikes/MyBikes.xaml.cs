@@ -18,7 +18,6 @@ using Serilog;
 using NORTENIX.Model.Device;
 using NORTENIX.Model;
 
-using LockIt;
 
 using NORTENIX.Model.Bike;
 

@@ -3,6 +3,7 @@ using NORTENIX.View.Account;
 using NORTENIX.View.Contact;
 using NORTENIX.View.FindBike;
 using NORTENIX.View.Info;
+using NORTENIX.View.Info.BikeInfo;
 using NORTENIX.View.Login;
 using NORTENIX.View.Map;
 using NORTENIX.View.MyBikes;
@@ -14,7 +15,6 @@ using Xamarin.Forms.Xaml;
 
 namespace NORTENIX.View.RootShell
 {
-    [XamlFilePath("View/RootShell/AppShell.xaml")]
     public partial class AppShell : Shell
     {
 
@@ -22,6 +22,7 @@ namespace NORTENIX.View.RootShell
         public AppShell()
         {
             InitializeComponent();
+            Routing.RegisterRoute(nameof(BikeInfoCarouselPage), typeof(BikeInfoCarouselPage));
 
             // The flyout entries' IsVisible flags and the info page title bind to this view model;
             // without it those bindings have no source.

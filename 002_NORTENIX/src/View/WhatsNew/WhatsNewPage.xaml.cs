@@ -2,7 +2,6 @@ using Serilog;
 using System;
 using System.Threading.Tasks;
 using NORTENIX.ViewModel.WhatsNew;
-using NORTENIX.Model.Constants;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using NORTENIX.Model.Device;

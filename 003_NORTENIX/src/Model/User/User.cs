@@ -1,12 +1,18 @@
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using Serilog;
 using NORTENIX.Model.User.Account;
 
 namespace NORTENIX.Model.User
 {
-    public class User : IUser
+    public class User : IUser, INotifyPropertyChanged
     {
+        /// <summary>
+        /// Raised for IsLoggedIn at log in and log out.
+        /// </summary>
+        public event PropertyChangedEventHandler PropertyChanged;
+
         private IStore Store { get; }
 
         private IAccount CurrentAccount { get; set; }
@@ -41,6 +47,7 @@ namespace NORTENIX.Model.User
             CurrentAccount = account ?? throw new System.ArgumentNullException(nameof(account));
             Store.Save(account).GetAwaiter().GetResult();
             Log.ForContext<User>().Information("User {Mail} logged in.", Mail);
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsLoggedIn)));
         }
 
         /// <summary>
@@ -51,6 +58,7 @@ namespace NORTENIX.Model.User
             Log.ForContext<User>().Information("User {Mail} logs out.", Mail);
             CurrentAccount = new Account.Account(null, null, null);
             Store.Save(CurrentAccount).GetAwaiter().GetResult();
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsLoggedIn)));
         }
 
         public IEnumerable<string> DoFilter(IEnumerable<string> filter)

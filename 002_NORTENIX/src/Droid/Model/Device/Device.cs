@@ -28,7 +28,7 @@ namespace NORTENIX.Droid.Model.Device
                 Context l_oContext = Android.App.Application.Context;
                 // Returns the Android secure id string as given by the content resolver; it may be
                 // null.
-                string l_strValue = Settings.Secure.GetString(l_oContext.ContentResolver, "android_id");
+                string l_strValue = Android.Provider.Settings.Secure.GetString(l_oContext.ContentResolver, "android_id");
 
                 return l_strValue;
             }
