@@ -19,7 +19,7 @@ namespace Xamarin.Essentials
         public override string ToString() => name ?? "Unknown";
     }
 
-    public static class DeviceInfo
+    public static partial class DeviceInfo
     {
         public static DevicePlatform Platform => Essentials.Platform.IsInitialized ? DevicePlatform.Android : DevicePlatform.Unknown;
     }

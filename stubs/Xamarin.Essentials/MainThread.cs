@@ -3,7 +3,7 @@ using System.Threading;
 
 namespace Xamarin.Essentials
 {
-    public static class MainThread
+    public static partial class MainThread
     {
         public static bool IsMainThread => Platform.IsInitialized && Thread.CurrentThread.ManagedThreadId == Platform.MainThreadId;
     }

@@ -8,6 +8,7 @@ namespace Xamarin.Forms.GoogleMaps
         private object tag;
         private bool isVisible = true;
         private BitmapDescriptor icon;
+        private PinType type = PinType.Place;
 
         public Position Position
         {
@@ -39,6 +40,20 @@ namespace Xamarin.Forms.GoogleMaps
             get => icon;
             set { icon = value; OnPropertyChanged(); }
         }
+
+        public PinType Type
+        {
+            get => type;
+            set { type = value; OnPropertyChanged(); }
+        }
+    }
+
+    public enum PinType
+    {
+        Generic,
+        Place,
+        SavedPin,
+        SearchResult
     }
 
     /// <summary>A click on a pin; Handled keeps the map from its own reaction to it.</summary>

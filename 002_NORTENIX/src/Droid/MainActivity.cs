@@ -24,7 +24,7 @@ namespace NORTENIX.Droid
             DependencyService.Register<NORTENIX.Model.Device.ISmartDevice, Model.Device.Device>();
             DependencyService.Register<NORTENIX.Model.Device.IGeolodationDependent, Gps>();
             DependencyService.Register<NORTENIX.Model.Device.IExternalBrowserService, ExternalBrowseService>();
-            DependencyService.Register<NORTENIX.Model.Device.IWebView, WebView>();
+            DependencyService.Register<NORTENIX.Model.Device.IWebView, Model.Device.WebView>();
 
             LoadApplication(new App());
         }

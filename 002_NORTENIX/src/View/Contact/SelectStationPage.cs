@@ -17,7 +17,7 @@ namespace NORTENIX.View.Contact
         public SelectStationPage()
         {
             Title = AppResources.MarkingSelectStationPage;
-            var map = new Map { IsShowingUser = false, MapType = MapType.Street, VerticalOptions = LayoutOptions.FillAndExpand };
+            var map = new Xamarin.Forms.GoogleMaps.Map { IsShowingUser = false, MapType = MapType.Street, VerticalOptions = LayoutOptions.FillAndExpand };
             m_oViewModel = new SelectStationPageViewModel(App.ModelRoot, App.PermissionsService, App.BluetoothService, App.LocationServicesContainer.Active, span => map.MoveToRegion(span), new PageViewService(this), Navigation);
             BindingContext = m_oViewModel;
 
