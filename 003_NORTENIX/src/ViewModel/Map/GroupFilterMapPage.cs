@@ -1,36 +1,13 @@
-using System.Collections;
 using System.Collections.Generic;
-using System.Linq;
 using NORTENIX.Model;
 
 namespace NORTENIX.ViewModel.Map
 {
-    public class GroupFilterMapPage : IGroupFilterMapPage
+    /// <summary>
+    /// The groups the map shows or hides.
+    /// </summary>
+    public class GroupFilterMapPage : GroupFilter, IGroupFilterMapPage
     {
-        private IDictionary<string, FilterState> FilterDictionary { get; }
-
-        /// <param name="filter">Null gives an empty filter, which passes every group.</param>
-        public GroupFilterMapPage(IDictionary<string, FilterState> filter)
-        {
-            FilterDictionary = filter != null ? new Dictionary<string, FilterState>(filter) : new Dictionary<string, FilterState>();
-        }
-
-        /// <summary>
-        /// An empty filter returns the groups given. Otherwise all groups (null) become those
-        /// switched on here, and given groups lose those switched off here.
-        /// </summary>
-        public IEnumerable<string> DoFilter(IEnumerable<string> filter)
-        {
-            if (FilterDictionary.Count == 0)
-                return filter;
-
-            return filter == null
-                ? FilterDictionary.Where(x => x.Value == FilterState.On).Select(x => x.Key).ToList()
-                : filter.Where(x => !FilterDictionary.TryGetValue(x, out var state) || state == FilterState.On).ToList();
-        }
-
-        public IEnumerator<KeyValuePair<string, FilterState>> GetEnumerator() => FilterDictionary.GetEnumerator();
-
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+        public GroupFilterMapPage(IDictionary<string, FilterState> filter) : base(filter) { }
     }
 }
