@@ -1,3 +1,4 @@
+// Stand-in for the scheme's backend (CopriServer): the state it keeps and the requests of its JSON API.
 using System.Globalization;
 using System.Security.Cryptography;
 using System.Text.Encodings.Web;

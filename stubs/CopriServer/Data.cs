@@ -1,3 +1,4 @@
+// Stand-in for the scheme's backend (CopriServer): its seed data and the records it keeps.
 using System.Text.Json.Serialization;
 
 namespace CopriServer;

@@ -1,3 +1,4 @@
+// Stand-in for the scheme's backend (CopriServer): the register, password forgotten and account pages.
 using System.Net;
 using System.Text;
 
