@@ -8,7 +8,6 @@ namespace NORTENIX.Model.Bike
     public class TariffDescription
     {
         public string Name { get; set; }
-        public string Number { get; set; }
         public double FeeEuroPerHour { get; set; } = double.NaN;
         public double AboEuroPerMonth { get; set; } = double.NaN;
         public TimeSpan FreeTimePerSession { get; set; }

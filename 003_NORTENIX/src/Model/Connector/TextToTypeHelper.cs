@@ -70,7 +70,6 @@ namespace NORTENIX.Model.Connector
             var tariff = bike.Tariff == null ? null : new TariffDescription
             {
                 Name = bike.Tariff.Name,
-                Number = bike.Tariff.Id,
                 FeeEuroPerHour = bike.Tariff.EurPerHour ?? double.NaN,
                 AboEuroPerMonth = bike.Tariff.AboEurPerMonth ?? double.NaN,
                 FreeTimePerSession = TimeSpan.FromMinutes(bike.Tariff.FreeMinutes ?? 0),

@@ -111,9 +111,6 @@ namespace NORTENIX.Repository.Response
 
     public class TariffDto
     {
-        [JsonProperty("id")]
-        public string Id { get; set; }
-
         [JsonProperty("name")]
         public string Name { get; set; }
 
