@@ -84,6 +84,15 @@ namespace NORTENIX.Tests.Screen
         }
 
         [Fact]
+        public void ARiderOfTheCityGroupOnlySeesTheCityStationsAndTheirBikes()
+        {
+            var screen = phone.Run("tap OK", Login.Replace("anna@rider.example", "ben@rider.example").Replace("Geheim123!", "Fahrrad456!"), "pin 2");
+
+            Assert.Contains("=== Bahnhof Nord ===", Last(screen));
+            Assert.Contains("[Button: Rad reservieren]", Last(screen));
+        }
+
+        [Fact]
         public void ABikeIsFoundByItsNumber()
         {
             var screen = phone.Run("tap OK", Login, "go Rad suchen", "enter BikeId 1002", "tap Rad suchen");
@@ -114,10 +123,12 @@ namespace NORTENIX.Tests.Screen
         [Fact]
         public void SettingsAreKeptAcrossARestart()
         {
-            phone.Run("tap OK", "go Einstellungen", "toggle Stadtrad", "enter expiresAfter 5", "go Karte");
+            phone.Run("tap OK", "go Einstellungen", "toggle Lastenrad", "enter expiresAfter 5", "go Karte");
 
             var screen = phone.Run("go Einstellungen");
-            Assert.Contains("[Switch Stadtrad: off]", Last(screen));
+            Assert.Contains("pin 2:", screen);
+            Assert.DoesNotContain("pin 1:", screen);
+            Assert.Contains("[Switch Lastenrad: off]", Last(screen));
             Assert.Contains("[Slider expiresAfter: 5", Last(screen));
         }
 

@@ -186,6 +186,14 @@ namespace NORTENIX.ViewModel.Map
             {
                 IsRunning = true;
                 await MoveToCurrentLocation();
+
+                // Without the toggle the rider may see one group at most: the map shows that one.
+                var groups = NortenixApp.FilterGroupSetting.DoFilter(NortenixApp.ActiveUser.DoFilter(null));
+                if (!IsToggleVisible && groups.Contains(CITYGROUP))
+                    SetMapPageFilter(CITYGROUP, CARGOGROUP);
+                else if (!IsToggleVisible && groups.Contains(CARGOGROUP))
+                    SetMapPageFilter(CARGOGROUP, CITYGROUP);
+
                 await UpdatePins();
                 IsRunning = false;
                 IsMapPageEnabled = true;
@@ -287,17 +295,7 @@ namespace NORTENIX.ViewModel.Map
             try
             {
                 IsMapPageEnabled = false;
-
-                var filter = NortenixApp.GroupFilterMapPage.ToDictionary(x => x.Key, x => x.Value);
-                filter[shownGroup] = FilterState.On;
-                filter[hiddenGroup] = FilterState.Off;
-                NortenixApp.GroupFilterMapPage = new GroupFilterMapPage(filter);
-                NortenixApp.Save();
-                NortenixApp.UpdateConnector();
-
-                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(NortenixColor)));
-                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(CynotroColor)));
-
+                SetMapPageFilter(shownGroup, hiddenGroup);
                 await UpdatePins();
             }
             catch (Exception e)
@@ -309,6 +307,19 @@ namespace NORTENIX.ViewModel.Map
             {
                 IsMapPageEnabled = true;
             }
+        }
+
+        private void SetMapPageFilter(string shownGroup, string hiddenGroup)
+        {
+            var filter = NortenixApp.GroupFilterMapPage.ToDictionary(x => x.Key, x => x.Value);
+            filter[shownGroup] = FilterState.On;
+            filter[hiddenGroup] = FilterState.Off;
+            NortenixApp.GroupFilterMapPage = new GroupFilterMapPage(filter);
+            NortenixApp.Save();
+            NortenixApp.UpdateConnector();
+
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(NortenixColor)));
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(CynotroColor)));
         }
 
         /// <summary>
