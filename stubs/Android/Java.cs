@@ -1,4 +1,5 @@
-// Stand-in for Mono.Android: the Java base object and a file path.
+// Stand-in for Mono.Android: the Java base object, a file path and the attribute that exports a
+// method to Java by name.
 namespace Java.Lang
 {
     public class Object : System.IDisposable
@@ -32,5 +33,16 @@ namespace Java.IO
         }
 
         public override string ToString() => Path;
+    }
+}
+
+namespace Java.Interop
+{
+    [System.AttributeUsage(System.AttributeTargets.Method)]
+    public sealed class ExportAttribute : System.Attribute
+    {
+        public ExportAttribute(string name) => Name = name;
+
+        public string Name { get; }
     }
 }

@@ -14,6 +14,10 @@
 //   item <n> [tap <text> | toggle [<name>]]
 //                                 the n-th list row: taps it, a button in it, or its switch
 //   pin <tag | label>             clicks a map pin
+//   swipe                         the rider's swipe to the next page of a carousel
+//   invoke <method> <argument>    calls the activity's method exported under that name
+//                                 ([Java.Interop.Export]) with the argument, as a test driver's
+//                                 backdoor does
 //   answer <button | text>        answers the alert, action sheet or prompt; taps a popup's button
 //   location <lat> <lon>          moves the phone
 //   offline | online              switches the phone's network
@@ -326,7 +330,7 @@ namespace Xamarin.Forms.Platform.Android
             {
                 var pages = Children(tabs).Cast<Page>().ToList();
                 screen.Lines.Add("Tabs: " + string.Join(" | ", pages.Select(p => p == top ? $"[{p.Title}]" : p.Title)));
-                screen.Targets.AddRange(pages.Select(p => new Target { Kind = "tab", Element = p, Text = p.Title, Data = tabs }));
+                screen.Targets.AddRange(pages.Select(p => new Target { Kind = "tab", Element = p, Text = p.Title ?? "", Data = tabs }));
             }
             foreach (var page in chain)
             {
@@ -671,6 +675,12 @@ namespace Xamarin.Forms.Platform.Android
                     case "pin":
                         Act(Find(rest, null, false, "pin"));
                         break;
+                    case "swipe":
+                        Swipe();
+                        break;
+                    case "invoke":
+                        Invoke(rest);
+                        break;
                     case "answer":
                         Answer(rest);
                         break;
@@ -708,7 +718,7 @@ namespace Xamarin.Forms.Platform.Android
                         Quit();
                         return;
                     default:
-                        throw new CommandException($"Unknown command \"{verb}\". Commands: menu, go, tap, enter, toggle, item, pin, answer, location, offline, online, gps, back, wait, quit.");
+                        throw new CommandException($"Unknown command \"{verb}\". Commands: menu, go, tap, enter, toggle, item, pin, swipe, invoke, answer, location, offline, online, gps, back, wait, quit.");
                 }
             }
             catch (CommandException e)
@@ -836,6 +846,23 @@ namespace Xamarin.Forms.Platform.Android
                 default:
                     throw new CommandException("item <n> [tap <text> | toggle [<name>]]");
             }
+        }
+
+        private void Swipe()
+        {
+            var carousel = ShownChain().OfType<CarouselPage>().LastOrDefault() ?? throw new CommandException("There is no carousel to swipe.");
+            int next = carousel.Children.IndexOf(carousel.CurrentPage) + 1;
+            carousel.CurrentPage = next < carousel.Children.Count ? carousel.Children[next] : throw new CommandException("This is the carousel's last page.");
+        }
+
+        /// <summary>Calls the activity's method exported under the name given, on the main thread.</summary>
+        private void Invoke(string rest)
+        {
+            int split = rest.IndexOf(' ');
+            string name = split < 0 ? rest : rest.Substring(0, split);
+            var method = Activity?.GetType().GetMethods().FirstOrDefault(m => m.GetCustomAttribute<Java.Interop.ExportAttribute>()?.Name == name)
+                ?? throw new CommandException($"The activity exports no method \"{name}\".");
+            method.Invoke(Activity, new object[] { split < 0 ? "" : rest.Substring(split + 1) });
         }
 
         private void Answer(string answer)

@@ -29,11 +29,13 @@ namespace NORTENIX.Tests.Screen
         [Fact]
         public void EveryMenuEntryOpens()
         {
-            var screen = phone.Run("tap OK", "go Einstellungen", "go Tarife und Räder", "tap Räder", "go Kontakt und Feedback", "go Über die App", "tap Datenschutz", "tap Impressum", "go BikeInfoCarouselPage", Login, "go Rad suchen", "go Meine Räder", "go Konto");
+            var screen = phone.Run("tap OK", "go Einstellungen", "go Tarife und Räder", "tap Räder", "go Kontakt und Feedback", "go Über die App", "tap Datenschutz", "tap Impressum", "go BikeInfoCarouselPage", "swipe", "swipe", "swipe", "swipe", "tap Schließen", Login, "go Rad suchen", "go Meine Räder", "go Konto");
 
             foreach (var page in new[] { "Einstellungen", "Tarife", "Räder", "Kontakt", "App", "Datenschutz", "Impressum", "Anmelden", "Rad suchen", "Meine Räder", "Konto" })
                 Assert.Contains($"=== {page} ===", screen);
             Assert.Contains("Rad finden", screen);
+            Assert.Contains("[Progress 100 %]", screen);
+            Assert.Contains("> tap Schließen\n=== Karte ===", screen);
             Assert.Contains("Version 3.0.301", screen);
         }
 
@@ -45,6 +47,16 @@ namespace NORTENIX.Tests.Screen
             Assert.Contains("pin 2:", screen);
             Assert.Contains("=== Bahnhof Nord ===", Last(screen));
             Assert.Contains("Stadtrad Anton", Last(screen));
+        }
+
+        [Fact]
+        public void TheBackdoorTapsAStationOnTheMapOnly()
+        {
+            var screen = phone.Run("tap OK", "invoke DoTapPage 1");
+            Assert.Contains("=== Am Marktplatz ===", Last(screen));
+
+            screen = phone.Run("go Einstellungen", "invoke DoTapPage 1");
+            Assert.Contains("=== Einstellungen ===", Last(screen));
         }
 
         [Fact]

@@ -28,5 +28,11 @@ namespace NORTENIX.Droid
 
             LoadApplication(new App());
         }
+
+        /// <summary>
+        /// The backdoor by which a UI test driver taps a station on the map page.
+        /// </summary>
+        [Java.Interop.Export("DoTapPage")]
+        public void DoTapPage(string stationId) => BackdoorMethodHelpers.DoTapPage(stationId);
     }
 }
