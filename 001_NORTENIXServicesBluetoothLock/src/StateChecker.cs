@@ -18,13 +18,18 @@ namespace NORTENIX.Services.BluetoothLock
             EventHandler<Plugin.BLE.Abstractions.EventArgs.BluetoothStateChangedArgs> handler = null;
             handler = (o, e) =>
             {
-                // Unsubscribing first makes the handler run at most once, so SetResult is not
-                // called again on a completed task.
+                // Unsubscribing first makes the handler run at most once.
                 ble.StateChanged -= handler;
-                tcs.SetResult(e.NewState);
+                tcs.TrySetResult(e.NewState);
             };
 
             ble.StateChanged += handler;
+            // A change between the first check and the subscription raises no event for it.
+            if (ble.State != BluetoothState.Unknown)
+            {
+                ble.StateChanged -= handler;
+                tcs.TrySetResult(ble.State);
+            }
 
             return tcs.Task;
         }

@@ -41,9 +41,14 @@ namespace NORTENIX.Tests.BluetoothLock
             var service = Scan(bluetooth);
             var auth = SimulatedLocks.Auth(2001);
             await service.ConnectAsync(auth, TimeOut);
+            var lockIt = service[2001];
             await service.DisconnectAsync(2001, auth.Guid);
 
             await Assert.ThrowsAsync<AuthKeyException>(() => service.ConnectAsync(auth, TimeOut));
+            await Assert.ThrowsAsync<AuthKeyException>(() => lockIt.ReconnectAsync(auth, TimeOut));
+            await lockIt.ReconnectAsync(SimulatedLocks.Auth(2001), TimeOut);
+            Assert.Equal(80, await lockIt.GetBatteryPercentageAsync());
+            await lockIt.Disconnect();
 
             var wrongKey = SimulatedLocks.Auth(2001, new byte[16]);
             var refused = await Assert.ThrowsAsync<Exception>(() => service.ConnectAsync(wrongKey, TimeOut));

@@ -113,8 +113,8 @@ namespace NORTENIX.Services.BluetoothLock.BLE
             return LockControl;
         }
         /// <summary>
-        /// Same caching and timeout as the lock control service. ReconnectAsync does not clear this
-        /// one, so it outlives reconnects.
+        /// Same caching and timeout as the lock control service. ReconnectAsync clears it, as it
+        /// clears the lock control service.
         /// </summary>
         private async Task<IService> GetBatteryService()
         {
@@ -364,18 +364,20 @@ namespace NORTENIX.Services.BluetoothLock.BLE
 
             //Destroy maybe saved references
             LockControl = null;
+            BatteryControl = null;
             ActivateLockCharacteristic = null;
             AlarmCharacteristic = null;
             AlarmSettingsCharacteristic = null;
             AuthCharacteristic = null;
             StateCharacteristic = null;
             SoundCharacteristic = null;
+            BatteryCharacteristic = null;
 
             // A new session starts the command counter from zero again.
             ActivateLockWriteCounter = 0;
             // The deadline starts here and covers only the connect call, not the authentication
             // that follows.
-            CancellationTokenSource cts = new CancellationTokenSource(connectTimeout);
+            using CancellationTokenSource cts = new CancellationTokenSource(connectTimeout);
 
             //Connect with a cancellation token.
             Log.ForContext<LockItBase>().Debug($"Request connect to device {Device.Name}. Connect state is {Device.State}.");
@@ -451,16 +453,17 @@ namespace NORTENIX.Services.BluetoothLock.BLE
                             $"Can not authenticate. Invalid seed-/ k-user-lenght {authInfo.K_seed.Length}/ {authInfo.K_u.Length} detected.");
                     Log.ForContext<LockItBase>().Debug($"Connection state is {state} in context of auth.");
                     LockItBase lockIt = factory.Invoke();
-                    // The seed is compared as its comma-joined decimal bytes. For example, bytes
-                    // 1, 2, 3 become "1,2,3". It assumes the factory instance's Guid already has
-                    // an entry, which the constructor creates.
-                    if (InvalidatedSeed[lockIt.Guid].Contains(string.Join(",", authInfo.K_seed)))
-                        throw new AuthKeyException("Can not authenticate. Seed " +
-                                                              string.Join(",", authInfo.K_seed) + " was already used.");
-                    //Store seed's as used
-                    InvalidatedSeed[lockIt.Guid].Add(string.Join(",", authInfo.K_seed));
                     try
                     {
+                        // The seed is compared as its comma-joined decimal bytes. For example, bytes
+                        // 1, 2, 3 become "1,2,3". It assumes the factory instance's Guid already has
+                        // an entry, which the constructor creates. A used seed disconnects like a
+                        // failed authentication.
+                        if (InvalidatedSeed[lockIt.Guid].Contains(string.Join(",", authInfo.K_seed)))
+                            throw new AuthKeyException("Can not authenticate. Seed " +
+                                                                  string.Join(",", authInfo.K_seed) + " was already used.");
+                        //Store seed's as used
+                        InvalidatedSeed[lockIt.Guid].Add(string.Join(",", authInfo.K_seed));
                         await AuthenticateAsync(lockIt, authInfo, lockIt.Cipher);
                     }
                     catch (System.Exception e)

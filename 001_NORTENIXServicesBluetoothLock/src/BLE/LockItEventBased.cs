@@ -158,6 +158,8 @@ namespace NORTENIX.Services.BluetoothLock.BLE
 			catch (System.Exception exception)
 			{
 				Log.ForContext<LockItEventBased>().Error("Starting updates wen opening lock failed.{Exception}", exception);
+				lockStateCharacteristic.ValueUpdated -= lockStateCharcteristicChanged;
+				batteryStateCharacteristic.ValueUpdated -= batteryStateCharcteristicChanged;
 				return null;
 			}
 
@@ -263,6 +265,7 @@ namespace NORTENIX.Services.BluetoothLock.BLE
 			catch (System.Exception exception)
 			{
 				Log.ForContext<LockItEventBased>().Error("Starting update when closing lock failed.{Exception}", exception);
+				lockStateCharacteristic.ValueUpdated -= lockStateCharcteristicChanged;
 				return null;
 			}
 
