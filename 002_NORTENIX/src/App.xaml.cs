@@ -255,12 +255,12 @@ namespace NORTENIX
                 // For the path /a/b, the segments "/", "a/" and "b" become "a" and "b".
                 string[] segments = Array.ConvertAll(uri.Segments, segment => segment.Replace("/", "")).Skip(1).ToArray();
                 // For "?x=1&y" this gives x→"1" and y→null. A repeated key such as "?x=1&x=2"
-                // makes ToDictionary throw.
+                // keeps both values.
                 if (uri.Query.Length > 0)
                     uri.Query.Substring(1)
                              .Split("&")
                              .Select(query => query.Split('='))
-                             .ToDictionary(
+                             .ToLookup(
                                  query => query.FirstOrDefault(),
                                  query => query.Skip(1).FirstOrDefault());
             }

@@ -25,7 +25,7 @@ namespace NORTENIX
             {
                 // Logging the detected page type shows which page was showing when the tap was
                 // rejected.
-                Log.Error($"Request via backdoor to tap station {stationId} aborted because current page is not of expected type {nameof(MapPage)}. Type detected is {currentPage.GetType().Name}.");
+                Log.Error($"Request via backdoor to tap station {stationId} aborted because current page is not of expected type {nameof(MapPage)}. Type detected is {currentPage?.GetType().Name}.");
                 return;
             }
 

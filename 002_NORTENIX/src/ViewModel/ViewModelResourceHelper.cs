@@ -31,7 +31,10 @@ namespace NORTENIX.ViewModel
             {
                 return string.Format("<!DOCTYPE html><html lang=\"de\"><body>An error occurred loading html- ressource {0}.</body>", (object)resource);
             }
-            return new StreamReader(stream, Encoding.UTF8).ReadToEnd();
+            using (var reader = new StreamReader(stream, Encoding.UTF8))
+            {
+                return reader.ReadToEnd();
+            }
         }
     }
 }

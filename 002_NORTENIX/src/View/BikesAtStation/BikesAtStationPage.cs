@@ -75,7 +75,7 @@ namespace NORTENIX.View.BikesAtStation
             catch (Exception ex)
             {
                 Log.ForContext<BikesAtStationPage>().Error("Displaying bikes at station page failed. {Exception}", ex);
-                await this.DisplayAlert("Fehler", "Seite Räder an Station kann nicht angezeigt werden. $" + ex.Message, "OK");
+                await this.DisplayAlert("Fehler", "Seite Räder an Station kann nicht angezeigt werden. " + ex.Message, "OK");
                 // The view model stays null after a failed creation, so clearing the flag lets the
                 // next appearance try again.
                 isInitializationStarted = false;

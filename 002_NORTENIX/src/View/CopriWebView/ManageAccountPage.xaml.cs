@@ -21,9 +21,11 @@ namespace NORTENIX.View.CopriWebView
             ManageAccount.Navigating += (sender, ev) =>
             {
                 // The upper-cased URL makes the PDF check case-insensitive. PDF links go to the
-                // external browser and never show the spinner or disable the page.
+                // external browser instead of the web view and never show the spinner or disable
+                // the page.
                 if (ev.Url.ToUpper().EndsWith(".PDF"))
                 {
+                    ev.Cancel = true;
                     DependencyService.Get<IExternalBrowserService>().OpenUrl(ev.Url);
                 }
                 else
