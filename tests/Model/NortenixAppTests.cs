@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using NORTENIX.Model;
 using NORTENIX.Model.Connector;
 using NORTENIX.Model.Logging;
@@ -21,10 +22,11 @@ using static NORTENIX.Tests.Model.AppStart;
 
 namespace NORTENIX.Tests.Model
 {
+    [Collection("CopriServer")]
     public class NortenixAppTests
     {
         [Fact]
-        public void AnEmptyFolderGivesTheDefaultsAndASaveIsReadBack()
+        public async Task AnEmptyFolderGivesTheDefaultsAndASaveIsReadBack()
         {
             var phone = new Phone();
             var first = Start(phone);
@@ -52,6 +54,12 @@ namespace NORTENIX.Tests.Model
             Assert.False(second.WhatsNew.IsShowRequired);
             Assert.Equal("anna@rider.example", second.ActiveUser.Mail);
             Assert.Equal(new[] { "300103" }, second.FilterGroupSetting.DoFilter(second.ActiveUser.DoFilter(second.GroupFilterMapPage.DoFilter(null))));
+
+            // The connector of a start shows the logged-in rider's groups only.
+            second.FilterGroupSetting = new NORTENIX.ViewModel.Settings.GroupFilterSettings(new Dictionary<string, FilterState> { { "300101", FilterState.On }, { "300103", FilterState.On } });
+            second.Save();
+            var stations = (await Start(phone).GetConnector(true).Query.GetBikesAndStationsAsync()).Response.StationsAll;
+            Assert.Equal(new[] { "2", "3" }, stations.Select(x => x.Id).OrderBy(x => x));
         }
 
         [Fact]

@@ -226,7 +226,7 @@ namespace NORTENIX.Model
 
             // Uses settings.ActiveUri because Uris is set only below. m_oConnector must be set
             // here, since UpdateConnector and GetConnector dereference it.
-            m_oConnector = FilteredConnectorFactory.Create(FilterGroupSetting.DoFilter(GroupFilterMapPage.DoFilter(null)),
+            m_oConnector = FilteredConnectorFactory.Create(FilterGroupSetting.DoFilter(ActiveUser.DoFilter(GroupFilterMapPage.DoFilter(null))),
                 ConnectorFactory(GetIsConnected(), settings.ActiveUri, ActiveUser.SessionCookie, ActiveUser.Mail, ExpiresAfter));
 
             Uris = new CopriServerUriList(settings.ActiveUri);

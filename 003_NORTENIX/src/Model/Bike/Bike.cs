@@ -29,7 +29,7 @@ namespace NORTENIX.Model.Bike
         /// String representation of a bike and its wheel type and type.
         /// </summary>
         /// <returns>string with all information.</returns>
-        public string ToString()
+        public override string ToString()
         {
             // The full form is used only when both wheel type and kind are set, and the
             // description is then left out.
@@ -37,7 +37,7 @@ namespace NORTENIX.Model.Bike
             {
                 return "Id=" + Id
                     + (WheelType != null ? $", wheel(s)={WheelType}" : string.Empty)
-                    + (TypeOfBike != null ? $"type={TypeOfBike}" : "") + ".";
+                    + (TypeOfBike != null ? $", type={TypeOfBike}" : "") + ".";
             }
             else
             {

@@ -135,7 +135,7 @@ namespace NORTENIX.Model.State {
         /// <returns>
         /// A <see cref="System.String" /> that represents this instance.
         /// </returns>
-        public string ToString() {
+        public override string ToString() {
             return m_oStateInfo.ToString();
         }
 

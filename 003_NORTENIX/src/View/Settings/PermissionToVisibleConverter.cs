@@ -19,8 +19,8 @@ namespace NORTENIX.View.Settings
         }
 
 
-        private static readonly BindableProperty VisibleFlagProperty = BindableProperty.Create(nameof(VisibleFlag),
-            typeof(Account.Permissions), typeof(BindableObject));
+        public static readonly BindableProperty VisibleFlagProperty = BindableProperty.Create(nameof(VisibleFlag),
+            typeof(Account.Permissions), typeof(PermissionToVisibleConverter));
 
 
         /// <summary>

@@ -139,6 +139,7 @@ namespace NORTENIX.ViewModel.Bikes.Bike.BluetoothLock.RequestHandler
                 {
                     Log.ForContext<BookedClosed>().Information("Canceling query location failed on abort returning closed bike failed. {Exception}", SelectedBike, exception);
                 }
+                BikesViewModel.ActionText = string.Empty;
                 BikesViewModel.IsIdle = true;
                 return this;
             }

@@ -321,9 +321,8 @@ namespace NORTENIX.ViewModel.Bikes.Bike.BluetoothLock.RequestHandler
                 }
                 BikesViewModel.ActionText = AppResources.ActivityTextStartingUpdater;
                 await ViewUpdateManager().StartUpdateAyncPeridically();
+                BikesViewModel.ActionText = String.Empty;
                 BikesViewModel.IsIdle = true;
-                // This path differs from the others: ActionText is left as the updater text and
-                // not cleared.
                 return RequestHandlerFactory.Create(selectedBike: SelectedBike, isConnectedDelegate: IsConnectedDelegate, connectorFactory: ConnectorFactory, geolocation: Geolocation, lockService: LockService, viewUpdateManager: ViewUpdateManager, smartDevice: SmartDevice, viewService: ViewService, bikesViewModel: BikesViewModel, activeUser: ActiveUser);
             }
             BikesViewModel.ActionText = AppResources.ActivityTextOpeningLock;

@@ -79,9 +79,24 @@ namespace NORTENIX.ViewModel.Bikes.Bike.CopriLock.RequestHandler
 
             BikesViewModel.ActionText = AppResources.ActivityTextOneMomentPlease;
             await ViewUpdateManager.Invoke().StopUpdatePeridically();
-            // Unlike ReturnBike, IsConnected is not refreshed before this query. Exceptions from
-            // the query are not caught here.
-            var resp = await ConnectorFactory.Invoke(IsConnected).Query.GetBikesOccupiedAsync();
+            // Unlike ReturnBike, IsConnected is not refreshed before this query. A failed query
+            // shows its error, restarts the updater and keeps this handler.
+            Model.Services.CopriApi.Result<Model.Bike.BikeCollection> resp;
+            try
+            {
+                resp = await ConnectorFactory.Invoke(IsConnected).Query.GetBikesOccupiedAsync();
+            }
+            catch (Exception exception)
+            {
+                Log.ForContext<BookedDefault>().Error("Request to search {bike} failed. {@l_oException}", SelectedBike.Id, exception);
+                BikesViewModel.ActionText = string.Empty;
+                await ViewService.DisplayAlert(AppResources.MessageErrorConnectTitle, exception.Message, AppResources.MessageAnswerOk);
+                BikesViewModel.ActionText = AppResources.ActivityTextStartingUpdater;
+                await ViewUpdateManager.Invoke().StartUpdateAyncPeridically();
+                BikesViewModel.ActionText = string.Empty;
+                BikesViewModel.IsIdle = true;
+                return this;
+            }
             var bikesWithLock = resp?.Response?.Where(bike => bike.Id == SelectedBike.Id)?.ToArray();
             // Only a CopriLock bike with a matching id counts. The first match is used, and any
             // other type gives null.
