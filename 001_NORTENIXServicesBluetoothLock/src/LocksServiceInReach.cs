@@ -16,7 +16,7 @@ namespace NORTENIX.Services.BluetoothLock
 
         public ITimeOutProvider TimeOut { get; set; }
 
-        public ILockService this[int lockId] => locks.TryGetValue(lockId, out var lockIt) ? lockIt : (ILockService)new NullLock(lockId);
+        public ILockService this[int lockId] => locks.TryGetValue(lockId, out var lockIt) ? lockIt : new NullLock(lockId);
 
         public Task<LockInfoTdo> ConnectAsync(LockInfoAuthTdo authInfo, TimeSpan connectTimeout)
         {

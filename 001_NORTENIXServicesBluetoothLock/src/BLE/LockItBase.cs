@@ -628,7 +628,7 @@ namespace NORTENIX.Services.BluetoothLock.BLE
                     byte[] data;
                     // Each attempt gets its own 3 s timeout, so a retried read can take about
                     // three times as long plus the delays.
-                    async Task<byte[]> AsyncFunc()
+                    async Task<byte[]> ReadStateAsync()
                     {
                         using (CancellationTokenSource cts = new CancellationTokenSource())
                         {
@@ -648,7 +648,7 @@ namespace NORTENIX.Services.BluetoothLock.BLE
                     }
                     try
                     {
-                        data = doWaitRetry ? await _retryPollicy.ExecuteAsync(async () => await AsyncFunc()) : await AsyncFunc();
+                        data = doWaitRetry ? await _retryPollicy.ExecuteAsync(async () => await ReadStateAsync()) : await ReadStateAsync();
                     }
                     catch (System.Exception e)
                     {
@@ -789,11 +789,11 @@ namespace NORTENIX.Services.BluetoothLock.BLE
                     byte[] buffer = new byte[SEEDLENGTH];
                     buffer[2] = open ? (byte)1 : (byte)2;
                     // The counter is pre-incremented, so the first command of a session carries 1.
-                    byte[] state1 = bitShift(buffer, ++ActivateLockWriteCounter);
+                    byte[] command = bitShift(buffer, ++ActivateLockWriteCounter);
                     byte[] stateEnctryped;
                     try
                     {
-                        stateEnctryped = Cipher.Encrypt(CopriKey, state1);
+                        stateEnctryped = Cipher.Encrypt(CopriKey, command);
                     }
                     catch (System.Exception e)
                     {
@@ -877,26 +877,26 @@ namespace NORTENIX.Services.BluetoothLock.BLE
                 throw new System.Exception($"Can not set alarm {isActivated}. Getting alarm characteristic returned null.");
             }
 
-            byte[] arr = new[] { (isActivated ? (byte)0x01 : (byte)0x00) };
+            byte[] command = new[] { (isActivated ? (byte)0x01 : (byte)0x00) };
             bool writtenOk;
             try
             {
-                writtenOk = await alarmCharacteristic.WriteAsync(arr);
+                writtenOk = await alarmCharacteristic.WriteAsync(command);
             }
             catch (System.Exception e)
             {
                 Log.ForContext<LockItBase>().Error("Writing alarm settings failed.{AlarmCharacteristic}{CommandWritten}{Exception}",
-                                                   ToSerilogString(alarmCharacteristic), arr[0], e);
+                                                   ToSerilogString(alarmCharacteristic), command[0], e);
                 throw new System.Exception("Can not set alarm settings. " + e.Message, e);
             }
             if (!writtenOk)
             {
                 Log.ForContext<LockItBase>().Error("Writing alarm settings failed.{AlarmCharacteristic}{CommandWritten}",
-                                                   ToSerilogString(alarmCharacteristic), arr[0]);
+                                                   ToSerilogString(alarmCharacteristic), command[0]);
                 throw new System.Exception("Can not set alarm settings. Writing  settings did not succeed.");
             }
             Log.ForContext<LockItBase>().Debug("Alarm settings written successfully.{AlarmCharacteristic}{CommandWritten}.",
-                                               ToSerilogString(alarmCharacteristic), arr[0]);
+                                               ToSerilogString(alarmCharacteristic), command[0]);
         }
 
         /// <summary>
@@ -965,8 +965,8 @@ namespace NORTENIX.Services.BluetoothLock.BLE
         /// </summary>
         private static byte[] bitShift(byte[] data, int counter)
         {
-            int mask2 = 255; // lower bit not shifted
-            data[0] = (byte)((uint)(counter & mask2));
+            int lowByteMask = 255; // lower byte not shifted
+            data[0] = (byte)(counter & lowByteMask);
             data[1] = (byte)(counter >> 8);
             return data;
         }

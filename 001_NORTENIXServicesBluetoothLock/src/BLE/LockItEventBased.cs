@@ -81,7 +81,7 @@ namespace NORTENIX.Services.BluetoothLock.BLE
 
 		public override async Task ReconnectAsync(LockInfoAuthTdo authInfo, TimeSpan connectTimeout)
 		{
-			await ReconnectAsync(authInfo, connectTimeout, () => { return new LockItEventBased(this.Device, this.Adapter, this.Cipher); }); ;
+			await ReconnectAsync(authInfo, connectTimeout, () => { return new LockItEventBased(this.Device, this.Adapter, this.Cipher); });
 		}
 
 		public static async Task<LockItBase> Authenticate(IDevice device, LockInfoAuthTdo authInfo, IAdapter adapter, ICipher cipher)
@@ -112,7 +112,7 @@ namespace NORTENIX.Services.BluetoothLock.BLE
 				return null;
 			}
 
-			Log.ForContext<LockItEventBased>().Debug($"Request to closed lock. Current lockikng state is {lockingState}, counter value {ActivateLockWriteCounter}."); ;
+			Log.ForContext<LockItEventBased>().Debug($"Request to closed lock. Current lockikng state is {lockingState}, counter value {ActivateLockWriteCounter}.");
 
 			double batteryPercentage = Double.NaN;
 			// Both characteristics are fetched and subscribed to before the command is written, so
