@@ -54,8 +54,8 @@ namespace NORTENIX
                         .MinimumLevel.ControlledBy(new LoggingLevelSwitch() { MinimumLevel = LogEventLevel.Error })
                         .WriteTo.Debug(), internalPersonalDir)
                     .CreateLogger();
-                AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler((sender, unobservedTaskExceptionEventArgs) => Log.Fatal("Unobserved task exception: {Exception}", unobservedTaskExceptionEventArgs.ExceptionObject));
-                TaskScheduler.UnobservedTaskException += new EventHandler<UnobservedTaskExceptionEventArgs>((sender, unhandledExceptionEventArgs) => Log.Fatal("Unhandled exception: {Exception}", unhandledExceptionEventArgs.Exception));
+                AppDomain.CurrentDomain.UnhandledException += (sender, unhandledExceptionEventArgs) => Log.Fatal("Unobserved task exception: {Exception}", unhandledExceptionEventArgs.ExceptionObject);
+                TaskScheduler.UnobservedTaskException += (sender, unobservedTaskExceptionEventArgs) => Log.Fatal("Unhandled exception: {Exception}", unobservedTaskExceptionEventArgs.Exception);
                 // If reading fails, the empty dictionary is what the getters below receive.
                 Dictionary<string, string> settingsDictionary = new();
                 try
@@ -186,7 +186,7 @@ namespace NORTENIX
             // Closing the what's-new page replaces it with the shell.
             MainPage = (ModelRoot.WhatsNew.IsShowRequired) 
                 ? new WhatsNewPage(() => MainPage = new AppShell())
-                : (Page)new AppShell();
+                : new AppShell();
         }
 
         /// <summary>

@@ -27,14 +27,11 @@ namespace NORTENIX.View
         /// </summary>
         protected override Result GetLightDismissResult()
         {
-            var result = new Result
+            return new Result
             {
                 Message = feedbackMessage.Text,
                 IsBikeBroken = !brockenCheckBox.IsChecked
             };
-
-
-            return result;
         }
 
         private void OnOkClicked(object sender, EventArgs eventArgs)

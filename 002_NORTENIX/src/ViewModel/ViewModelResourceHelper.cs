@@ -29,7 +29,7 @@ namespace NORTENIX.ViewModel
             // display the result.
             if (stream == null)
             {
-                return string.Format("<!DOCTYPE html><html lang=\"de\"><body>An error occurred loading html- ressource {0}.</body>", (object)resource);
+                return string.Format("<!DOCTYPE html><html lang=\"de\"><body>An error occurred loading html- ressource {0}.</body>", resource);
             }
             using (var reader = new StreamReader(stream, Encoding.UTF8))
             {

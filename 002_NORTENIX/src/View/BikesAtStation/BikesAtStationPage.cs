@@ -103,7 +103,7 @@ namespace NORTENIX.View.BikesAtStation
             if (this.m_oViewModel != null)
             {
                 // Notify ViewModel that page is to be closed. ViewModel should unregister from all model events and update commands.
-                await (this.m_oViewModel as NORTENIX.ViewModel.Bikes.BikesViewModel)?.OnDisappearing();
+                await this.m_oViewModel.OnDisappearing();
             }
         }
 

@@ -80,7 +80,7 @@ namespace NORTENIX.View.MyBikes
 
                 // This captures the context of the thread running OnAppearing, which is normally
                 // the UI thread. The view model posts work through it so that handlers run there.
-                var c = System.Threading.SynchronizationContext.Current;
+                var mainThreadContext = System.Threading.SynchronizationContext.Current;
 
                 m_oViewModel = new MyBikesPageViewModel(oModel.ActiveUser, App.PermissionsService, App.BluetoothService, Device.RuntimePlatform, 
                                                         () => { return (oModel.GetIsConnected()); }, (p_fIsConnected) => { return (oModel.GetConnector(p_fIsConnected)); },
@@ -89,7 +89,7 @@ namespace NORTENIX.View.MyBikes
                                                         {
                                                             // This queues the delegate asynchronously on the
                                                             // captured context rather than running it inline.
-                                                            c.Post(d, obj);
+                                                            mainThreadContext.Post(d, obj);
                                                         }, oModel.SmartDevice, this, (p_strUrl) =>
                                                         {
                                                             // The browser service is resolved from the
@@ -139,9 +139,7 @@ namespace NORTENIX.View.MyBikes
                 return;
             }
 
-            // The call is made through the BikesViewModel type, so BikesViewModel's OnDisappearing
-            // member is the one used.
-            await ((BikesViewModel)m_oViewModel).OnDisappearing();
+            await m_oViewModel.OnDisappearing();
         }
 
 		/// <summary>

@@ -45,8 +45,7 @@ namespace NORTENIX.View.WhatsNew
                 popupMsg = message + "\r\nDetails:\r\n" + details;
             }
 
-            bool bAccepted = await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(title, popupMsg, accept, cancel);
-            return bAccepted;
+            return await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(title, popupMsg, accept, cancel);
         }
 
         /// <summary>
