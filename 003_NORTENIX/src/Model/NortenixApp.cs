@@ -218,7 +218,7 @@ namespace NORTENIX.Model
             ICollection<ResourceDictionary> mergedDictionaries = null;
             // If the store's type is named StoreLegacy, the user is still loaded from it, but a
             // new Store is passed on. Load().Result blocks the calling thread until loading ends.
-            ActiveUser = new Model.User.User(accountStore.GetType().Name == "StoreLegacy" ? (IStore)new Store() : accountStore, accountStore.Load().Result, device.Identifier);
+            ActiveUser = new Model.User.User(accountStore.GetType().Name == "StoreLegacy" ? new Store() : accountStore, accountStore.Load().Result, device.Identifier);
             this.isConnectedFunc = isConnectedFunc ?? (() =>
                                        CrossConnectivity.Current.IsConnected);
 

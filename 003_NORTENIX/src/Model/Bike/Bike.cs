@@ -11,17 +11,17 @@ namespace NORTENIX.Model.Bike
         /// <summary>
         /// Constructor for Bike
         /// </summary>
-        /// <param name="p_iId">id of the bike.</param>
+        /// <param name="p_strId">id of the bike.</param>
         /// <param name="wheelType">Wheel type of the bike.</param>
         /// <param name="typeOfBike">Type of the bike.</param>
         /// <param name="lockModel">LockModel with information about associated lock.</param>
         /// <param name="description">Additional description of the bike (optional)</param>
-        public Bike(string p_iId, LockModel lockModel, WheelType? wheelType = null, TypeOfBike? typeOfBike = null, string description = null)
+        public Bike(string p_strId, LockModel lockModel, WheelType? wheelType = null, TypeOfBike? typeOfBike = null, string description = null)
         {
             WheelType = wheelType;
             TypeOfBike = typeOfBike;
             LockModel = lockModel;
-            Id = p_iId;
+            Id = p_strId;
             Description = description;
         }
 
@@ -80,7 +80,7 @@ namespace NORTENIX.Model.Bike
             Bike other = obj as Bike;
             // Comparing with null goes through the == operator, which handles null cases itself,
             // so this does not recurse into Equals.
-            if (other == (Bike)null)
+            if (other == null)
                 return false;
             else
                 return Equals(other);
@@ -89,7 +89,7 @@ namespace NORTENIX.Model.Bike
         public bool Equals(Bike other)
         {
             // The lock model is not compared, so bikes that differ only in their lock are equal.
-            if (other != (Bike)null && Id == other.Id && WheelType == other.WheelType && TypeOfBike == other.TypeOfBike && Description == other.Description)
+            if (other != null && Id == other.Id && WheelType == other.WheelType && TypeOfBike == other.TypeOfBike && Description == other.Description)
                 return true;
             else
                 return false;

@@ -20,7 +20,7 @@ namespace NORTENIX.Model.Connector
 
         public static StationDictionary GetStations(this StationsAllResponse response) => new StationDictionary(
             response.GetCopriVersion(),
-            (response?.Stations ?? new StationDto[0]).Select(x => (IStation)new Station.Station(
+            (response?.Stations ?? new StationDto[0]).Select(x => new Station.Station(
                 x.Station,
                 x.Groups,
                 PositionFactory.Create(x.Latitude, x.Longitude),

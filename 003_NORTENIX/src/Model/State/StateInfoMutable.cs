@@ -81,7 +81,7 @@ namespace NORTENIX.Model.State {
         /// <exception cref="System.Exception">Can not create new state info object. Unknown state {0} detected.</exception>
         private static StateInfo Create(IStateInfo p_oState, Func<DateTime> p_oDateTimeNowProvider) {
             // A null state is treated as free.
-            switch ((InUseStateEnum?)p_oState?.Value ?? InUseStateEnum.Disposable) {
+            switch (p_oState?.Value ?? InUseStateEnum.Disposable) {
                 case InUseStateEnum.Disposable:
                     return new StateInfo();
                 case InUseStateEnum.Reserved:

@@ -39,10 +39,8 @@ namespace NORTENIX.Services.Geolocation
             {
                 var request = new GeolocationRequest(Accuracy, TimeSpan.FromMilliseconds(GEOLOCATIONREQUEST_TIMEOUT_MS));
                 // Without a token only the timeout ends the request.
-                var location = cancellationToken == null ? await global::Xamarin.Essentials.Geolocation.GetLocationAsync(request)
+                return cancellationToken == null ? await global::Xamarin.Essentials.Geolocation.GetLocationAsync(request)
                     : await global::Xamarin.Essentials.Geolocation.GetLocationAsync(request, cancellationToken.Value);
-
-                return location;
             }
             catch (FeatureNotSupportedException fnsEx)
             {

@@ -104,11 +104,11 @@ namespace NORTENIX.ViewModel.Info
                 }
                 // The accept button stands for the operator answer and cancel for the app answer.
                 // So true composes a plain mail, and false goes on to offer a log attachment.
-                var doSendAppsupportMail = await ViewService.DisplayAlert(AppResources.QuestionTitle,
+                var doSendOperatorMail = await ViewService.DisplayAlert(AppResources.QuestionTitle,
                                                                         string.Format(AppResources.QuestionSupportmailSubject, GetAppName(ActiveUri)),
                                                                         string.Format(AppResources.QuestionSupportmailAnswerOperator, GetAppName(ActiveUri)),
                                                                         string.Format(AppResources.QuestionSupportmailAnswerApp, GetAppName(ActiveUri)));
-                if( doSendAppsupportMail )
+                if( doSendOperatorMail )
                 {
                     await Email.ComposeAsync(new EmailMessage { To = new List<string> { MailAddressText }, Subject = $"{GetAppName(ActiveUri)} Anfrage" });
                 }
@@ -220,9 +220,9 @@ namespace NORTENIX.ViewModel.Info
 
         public ICommand OnRateRequest => new Command
                                         (
-                                        () => RegisterRequest()
+                                        () => RateRequest()
                                         );
-        public void RegisterRequest()
+        public void RateRequest()
         {
             try
             {

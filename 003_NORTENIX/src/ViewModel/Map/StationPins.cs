@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Serilog;
 using NORTENIX.Model.Bike;
+using NORTENIX.Model.State;
 using NORTENIX.ViewModel.Contact;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -71,7 +72,7 @@ namespace NORTENIX.ViewModel.Map
                 // Builds the bundled resource name. For example, id "7" with green gives
                 // "07_Green", and id "45" gives "Open_Green". Android additionally needs the
                 // ".png" extension.
-                var l_strResourceName = l_strStationName.ToString().PadLeft(2,'0')
+                var l_strResourceName = l_strStationName.PadLeft(2,'0')
                     + "_"
                     + l_strColor
                     + (DeviceInfo.Platform == DevicePlatform.Android ? ".png" : string.Empty);
@@ -150,9 +151,9 @@ namespace NORTENIX.ViewModel.Map
                 var bikesByStation = bikesAll.Where(x => x.StationId == stationId).ToList();
 
                 //
-                //  If there is at least one bike with state (!=0) then set color to light blue
+                //  If there is at least one bike with a state other than disposable then set color to light blue
                 //
-                if (bikesByStation.FirstOrDefault(x=> (UInt32)x.State.Value != 0)!=null)
+                if (bikesByStation.FirstOrDefault(x=> x.State.Value != InUseStateEnum.Disposable)!=null)
                 {
                     colorList.Add(Color.LightBlue);
                     continue;
@@ -161,7 +162,7 @@ namespace NORTENIX.ViewModel.Map
                 //
                 //  Check if there is at least one bike in the station
                 //
-                if (bikesByStation.ToList().Count > 0)
+                if (bikesByStation.Count > 0)
                 {
                     colorList.Add(Color.Green);
                     continue;

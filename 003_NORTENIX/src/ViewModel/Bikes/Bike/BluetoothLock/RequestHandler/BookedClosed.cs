@@ -183,7 +183,7 @@ namespace NORTENIX.ViewModel.Bikes.Bike.BluetoothLock.RequestHandler
                 SelectedBike.LockInfo.State = LockingState.Unknown;
             }
 
-            BikesViewModel.ActionText = $"Returning bike...";
+            BikesViewModel.ActionText = "Returning bike...";
             IsConnected = IsConnectedDelegate.Invoke();
             // The operator URI is read before the return, because the feedback later goes to this
             // address no matter what the return does to the bike.

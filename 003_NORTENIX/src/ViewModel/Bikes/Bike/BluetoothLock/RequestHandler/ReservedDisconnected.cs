@@ -169,9 +169,9 @@ namespace NORTENIX.ViewModel.Bikes.Bike.BluetoothLock.RequestHandler
             // This is the loop's continue flag, meaning "keep trying". It is false once the user
             // cancels or a non-retryable error occurs. The loop ends when a lock is returned or
             // this flag is false.
-            bool successfulConnect = true;
+            bool retry = true;
             int tries = 1;
-            while (successfulConnect && (l_oFoundLock == null))
+            while (retry && (l_oFoundLock == null))
             {
                 BikesViewModel.ActionText = AppResources.ActivityTextSearchingLock;
                 try
@@ -197,17 +197,17 @@ namespace NORTENIX.ViewModel.Bikes.Bike.BluetoothLock.RequestHandler
                         // Bluetooth off, missing location permission and location off are not
                         // offered a retry, since retrying cannot succeed until the user changes a
                         // setting.
-                        successfulConnect = false;
+                        retry = false;
                         await ViewService.DisplayAlert(AppResources.MessageErrorConnectTitle, AppResources.ErrorFindLockBluetoothNotOn, AppResources.MessageAnswerOk);
                     }
                     else if (l_oConnectingExpetion is ConnectLocationPermissionMissingException)
                     {
-                        successfulConnect = false;
+                        retry = false;
                         await ViewService.DisplayAlert(AppResources.MessageConnectLockErrorTitle, AppResources.ErrorFindLockLocationPermissionMissing, AppResources.MessageAnswerOk);
                     }
                     else if (l_oConnectingExpetion is ConnectLocationOffException)
                     {
-                        successfulConnect = false;
+                        retry = false;
                         await ViewService.DisplayAlert(AppResources.MessageConnectLockErrorTitle, AppResources.ErrorFindLockLocationOff, AppResources.MessageAnswerOk);
                     }
                     else if (l_oConnectingExpetion is OutOfReachException)
@@ -215,28 +215,28 @@ namespace NORTENIX.ViewModel.Bikes.Bike.BluetoothLock.RequestHandler
                         Log.ForContext<ReservedDisconnected>().Debug("Lock state can not be retrieved. {Exception}", l_oConnectingExpetion);
                         // For out-of-reach errors the user chooses: Retry returns true and loops
                         // again, Cancel returns false and leaves the loop.
-                        successfulConnect = await ViewService.DisplayAlert(AppResources.MessageErrorConnectTitle, AppResources.ErrorFindLockReservedBikeOutOfReachMessage, AppResources.MessageAnswerRetry, AppResources.MessageAnswerCancel);
+                        retry = await ViewService.DisplayAlert(AppResources.MessageErrorConnectTitle, AppResources.ErrorFindLockReservedBikeOutOfReachMessage, AppResources.MessageAnswerRetry, AppResources.MessageAnswerCancel);
                     }
                     else
                     {
                         Log.ForContext<BookedDisconnected>().Error("Lock can not be found. {Exception}", l_oConnectingExpetion);
                         // Express concern, when this fails for the second time
-                        string l_oOutOfReachMessage;
+                        string l_strSearchErrorMessage;
                         // The first failure shows the normal message. From the second try on,
                         // tries is 2 or more and the escalation message is shown.
                         if (tries < 2)
                         {
-                            l_oOutOfReachMessage = AppResources.ErrorReservedSearchMessage;
+                            l_strSearchErrorMessage = AppResources.ErrorReservedSearchMessage;
                         }
                         else
                         {
-                            l_oOutOfReachMessage = AppResources.ErrorReservedSearchMessageEscalationLevel1;
+                            l_strSearchErrorMessage = AppResources.ErrorReservedSearchMessageEscalationLevel1;
                         }
                         Log.ForContext<ReservedDisconnected>().Error("Lock state can not be retrieved. {Exception}", l_oConnectingExpetion);
-                        successfulConnect = await ViewService.DisplayAdvancedAlert(AppResources.MessageErrorConnectTitle, l_oOutOfReachMessage, "", AppResources.MessageAnswerRetry, AppResources.MessageAnswerCancel);
+                        retry = await ViewService.DisplayAdvancedAlert(AppResources.MessageErrorConnectTitle, l_strSearchErrorMessage, "", AppResources.MessageAnswerRetry, AppResources.MessageAnswerCancel);
                     }
                 }
-                if (successfulConnect)
+                if (retry)
                 {
                     // Each retry counts up, and that raises the connect timeout step and the
                     // message escalation level.
