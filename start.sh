@@ -17,5 +17,5 @@ settings = json.load(open(path)) if os.path.exists(path) else {}
 settings["CopriHostUri"] = json.dumps("https://localhost/APIjsonserver")
 json.dump(settings, open(path, "w"))
 PY
-dotnet build 002_NORTENIX/NORTENIX.Droid.csproj -nologo -v q >&2
-HOME="$phone" exec dotnet 002_NORTENIX/bin/Debug/net10.0/NORTENIX.Droid.dll
+dotnet build NORTENIX/NORTENIX.Droid.csproj -nologo -v q >&2
+HOME="$phone" exec dotnet NORTENIX/bin/Debug/net10.0/NORTENIX.Droid.dll

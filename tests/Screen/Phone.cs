@@ -11,7 +11,7 @@ namespace NORTENIX.Tests.Screen
     /// </summary>
     public class Phone
     {
-        private static readonly string App = Path.Combine(SimulatedLocks.DataFolder, "..", "..", "002_NORTENIX", "bin",
+        private static readonly string App = Path.Combine(SimulatedLocks.DataFolder, "..", "..", "NORTENIX", "bin",
             new DirectoryInfo(AppContext.BaseDirectory).Parent.Name, "net10.0", "NORTENIX.Droid.dll");
 
         public string Home { get; } = Path.Combine(Path.GetTempPath(), "nortenix-phones", Guid.NewGuid().ToString());
